@@ -1,0 +1,6 @@
+public enum ArmyType
+{
+    Infantry,
+    Cavalry,
+    Guard
+}

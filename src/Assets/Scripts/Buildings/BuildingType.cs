@@ -1,0 +1,9 @@
+public enum BuildingType
+{
+    None,
+    Palace,
+    Mine,
+    Fortress,
+    TradingPost,
+    Ruins
+}

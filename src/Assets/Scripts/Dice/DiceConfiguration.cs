@@ -1,0 +1,9 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public struct DiceFaceRotation
+{
+    public int Value;
+    public Vector3 EulerAngles;
+}

@@ -1,0 +1,5 @@
+public enum GridMode
+{
+    Square,
+    Hex
+}

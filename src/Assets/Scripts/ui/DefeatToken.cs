@@ -1,0 +1,6 @@
+using Tyrants.SceneManagement;
+
+public sealed class DefeatToken : SceneToken<VictoryData>
+{
+    public DefeatToken(VictoryData data) : base(data) { }
+}

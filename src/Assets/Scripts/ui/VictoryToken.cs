@@ -1,0 +1,6 @@
+using Tyrants.SceneManagement;
+
+public sealed class VictoryToken : SceneToken<VictoryData>
+{
+    public VictoryToken(VictoryData data) : base(data) { }
+}

@@ -1,0 +1,11 @@
+public enum CardEffectType
+{
+    GainGold,
+    SpawnArmy,
+    PlaceBuilding,
+    Terraform,
+    DestroyArmy,
+    GainCard,
+    AstralWind,
+    ArcaneShock
+}

@@ -1,0 +1,8 @@
+public enum CardTargetType
+{
+    None,
+    AnyRegion,
+    OwnRegion,
+    EnemyRegion,
+    EnemyArmy
+}

@@ -1,0 +1,8 @@
+public enum CardType
+{
+    Economy,
+    Combat,
+    Control,
+    Infrastructure,
+    Special
+}
