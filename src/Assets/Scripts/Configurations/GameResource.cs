@@ -21,7 +21,7 @@ public struct ResourceRequierement
     public readonly GameResource resource;
     public readonly int amount;
 
-    public override string ToString() => $"{resource?.name ?? "Invalid"}: {amount}";
+    public override string ToString() => $"{resource?.Name ?? "Invalid"}: {amount}";
 }
 
 // ─────────────────────────────────────────────────────────────────────────────

@@ -2,7 +2,7 @@ using System;
 using Configurations;
 using Configurations.Model;
 using Configurations.Unity;
-using TyrantsWars.Game.Ui;
+using Tyrants.SceneManagement;
 using UnityEngine;
 
 /// <summary>

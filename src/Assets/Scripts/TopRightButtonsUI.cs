@@ -1,0 +1,6 @@
+using UnityEngine;
+
+// Панель кнопок в правом верхнем углу. GameUI прячет её на время боя.
+public class TopRightButtonsUI : MonoBehaviour
+{
+}

@@ -1,0 +1,5 @@
+using Tyrants.SceneManagement;
+
+public sealed class MainMenuToken : SceneToken
+{
+}
