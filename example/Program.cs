@@ -24,7 +24,7 @@ public static class Program
         }
 
         UnityHost.LoadSceneNow(index);
-        UnityHost.Frame();
+        for (int i = 0; i < 5; i++) UnityHost.Frame();   // the scene's first frames: Start and start-up coroutines
         string line;
         while (!UnityHost.QuitRequested && (line = Console.In.ReadLine()) != null)
             foreach (var command in line.Split(';').Select(c => c.Trim()).Where(c => c.Length > 0))
@@ -76,6 +76,18 @@ public static class Program
             if (go.GetComponent<Button>() != null) Console.WriteLine($"  button {go.name}{rect}");
             var text = go.GetComponent<Text>()?.text ?? go.GetComponent<TMPro.TMP_Text>()?.text;
             if (!string.IsNullOrEmpty(text)) Console.WriteLine($"  text \"{text.Replace("\n", " | ")}\"{rect}");
+        }
+        // 3D UI (layer UI3D) as the orthographic UI camera shows it
+        var uiCamera = UnityHost.SceneObjects.Select(g => g.GetComponent<Camera>()).FirstOrDefault(c => c != null && c.orthographic && c.isActiveAndEnabled);
+        int ui3d = LayerMask.NameToLayer("UI3D");
+        if (uiCamera == null || ui3d < 0) return;
+        foreach (var go in UnityHost.SceneObjects.Where(g => g.activeInHierarchy && g.layer == ui3d && g.GetComponent<Renderer>() != null))
+        {
+            var p = uiCamera.WorldToScreenPoint(go.transform.position);
+            string path = go.transform.parent != null ? go.transform.parent.name + "/" + go.name : go.name;
+            if (go.transform.parent?.parent != null) path = go.transform.parent.parent.name + "/" + path;
+            Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "  3d {0} at ({1:F0}, {2:F0}) {3}", path, p.x, p.y,
+                go.GetComponent<Renderer>().sharedMaterial?.color));
         }
     }
 

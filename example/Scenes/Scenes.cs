@@ -13,7 +13,6 @@ public static partial class Scenes
     }
 
     static void BuildEntry() { }
-    static void BuildBoard() { }
     static void BuildBattle() { }
     static void BuildHexDemo() { }
 }

@@ -18,7 +18,7 @@ namespace UnityEngine
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<Object> destroyQueue = new List<Object>();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
-        static int suspend, coroutinePhase, nextOrder;
+        static int suspend, nextOrder;
         static int pendingScene = -1;
         static Vector2? pendingClick;
 
@@ -159,26 +159,27 @@ namespace UnityEngine
             if (!moved) { co.done = true; coroutines.Remove(co); return; }
             object y = co.routine.Current;
             co.wait = y;
-            co.phase = coroutinePhase;
+            co.frame = Time.frameCount;
             if (y is WaitForSeconds w) co.resumeAt = Time.time + w.seconds;
             else if (y is IEnumerator nested) co.wait = StartCoroutine(co.owner, nested);
         }
 
+        // A coroutine never resumes in the frame it yielded in.
         static bool Ready(Coroutine co)
         {
+            if (co.frame >= Time.frameCount) return false;
             switch (co.wait)
             {
-                case null: return co.phase < coroutinePhase;
+                case null: return true;
                 case WaitForSeconds _: return Time.time >= co.resumeAt - 1e-5f;
                 case WaitUntil u: return u.predicate();
                 case Coroutine child: return child.done;
-                default: return co.phase < coroutinePhase;
+                default: return true;
             }
         }
 
         static void RunCoroutines()
         {
-            coroutinePhase++;
             foreach (var co in coroutines.ToList())
             {
                 if (co.done) continue;
@@ -369,7 +370,7 @@ namespace UnityEngine
         internal IEnumerator routine;
         internal bool done;
         internal object wait;
-        internal int phase;
+        internal int frame;
         internal float resumeAt;
     }
 

@@ -229,6 +229,8 @@ public class DiceRoller : MonoBehaviour
             }));
         }
 
+        yield return null; // этот пробел уже бросил первый куб — следующий куб только по новому нажатию
+
         int dieIndex = 1;
         while (dieIndex < totalDice || inFlight > 0)
         {
