@@ -12,7 +12,6 @@ public static partial class Scenes
         UnityHost.BuildScenes.Add(("HexDemo", BuildHexDemo));
     }
 
-    static void BuildEntry() { }
     static void BuildBattle() { }
     static void BuildHexDemo() { }
 }
