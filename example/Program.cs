@@ -91,6 +91,8 @@ public static class Program
         }
     }
 
+    static float[] lastColumns;
+
     static void Objects()
     {
         foreach (var go in UnityHost.SceneObjects.Where(g => g.activeInHierarchy && !OnCanvas(g)))
@@ -101,11 +103,13 @@ public static class Program
         }
         if (Graphics.InstancesThisFrame.Count > 0)
         {
-            var ys = Graphics.InstancesThisFrame.Select(i => i.matrix.position.y).ToList();
+            var ys = Graphics.InstancesThisFrame.Select(i => i.matrix.position.y).ToArray();
+            int moved = lastColumns?.Length == ys.Length ? ys.Where((y, i) => Math.Abs(y - lastColumns[i]) > 1e-4f).Count() : 0;
             Console.WriteLine(string.Format(CultureInfo.InvariantCulture,
-                "  drawn columns: {0}, column y from {1:F2} to {2:F2}; first {3:F3} {4}; middle {5:F3} {6}",
-                ys.Count, ys.Min(), ys.Max(), ys[0], Graphics.InstancesThisFrame[0].color,
-                ys[ys.Count / 2], Graphics.InstancesThisFrame[ys.Count / 2].color));
+                "  drawn columns: {0}, column y from {1:F2} to {2:F2}, {3} moved since the last look; first {4:F3} {5}; middle {6:F3} {7}",
+                ys.Length, ys.Min(), ys.Max(), moved, ys[0], Graphics.InstancesThisFrame[0].color,
+                ys[ys.Length / 2], Graphics.InstancesThisFrame[ys.Length / 2].color));
+            lastColumns = ys;
         }
     }
 }

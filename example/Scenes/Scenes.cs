@@ -12,6 +12,4 @@ public static partial class Scenes
         UnityHost.BuildScenes.Add(("HexDemo", BuildHexDemo));
     }
 
-    static void BuildBattle() { }
-    static void BuildHexDemo() { }
 }
