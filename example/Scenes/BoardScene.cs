@@ -61,7 +61,7 @@ public static partial class Scenes
         Enemy(cells[3], Foe("Goblin", 4, 2, gem, d3), 0);
         Enemy(cells[10], Foe("Orc", 6, 3, gem, d6), 0);
         Enemy(cells[10], Foe("Goblin Archer", 3, 2, gem, d3), 1);
-        var lich = Foe("Lich", 10, 5, gem, d6);
+        var lich = Foe("Lich", 10, 5, gem, d6, d3);
         lich.isFinalBoss = true;
         Enemy(cells[15], lich, 0);
 
