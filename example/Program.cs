@@ -2,7 +2,6 @@
 // with its inspector values, runs frames at a fixed time step and feeds them the commands read from stdin.
 using System;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
