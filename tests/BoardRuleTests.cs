@@ -116,7 +116,7 @@ public sealed class BoardRuleTests : BoardTest
     }
 
     [Fact]
-    public void Portal_WithoutDestination_WarnsAndStays_DuoHealsOnlyInCompany()
+    public void Portal_WithoutDestination_WarnsAndStays_DuoHealsOnlyInCompany_HealCardHeals()
     {
         var portal = NewCell(CellType.Portal, 8);
         var token = NewToken(TokenClass.Archer, 3);
@@ -134,6 +134,13 @@ public sealed class BoardRuleTests : BoardTest
         CellEventResolver.Resolve(duo, token);
         Assert.Equal(4, token.vitality);
         Assert.Equal(4, friend.vitality);
+
+        var healing = NewCell(CellType.Normal);
+        healing.upgradeCell = Kit.Go("HealCard").AddComponent<UpgradeCell>();
+        healing.upgradeCell.upgradeType = UpgradeType.HealToken;
+        healing.upgradeCell.healAmount = 3;
+        CellEventResolver.Resolve(healing, token);
+        Assert.Equal(7, token.vitality);                        // a heal card heals on any cell
     }
 
     [Fact]
