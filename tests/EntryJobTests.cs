@@ -13,11 +13,11 @@ public sealed class EntryJobTests : EngineTest
     public void Entry_ShowsTheMainMenu_PlayShowsTheMapGeneratedFromTheDataFile()
     {
         Load("Entry");
-        Assert.IsType<MainMenuState>(Context.Current);
+        Assert.IsType<MainMenuState>(Shown());
 
         Assert.True(UnityHost.ClickButton("PlayButton"));
         UnityHost.Frame();
-        var game = Assert.IsType<GameState>(Context.Current);
+        var game = Assert.IsType<GameState>(Shown());
         var map = game.Map;
 
         var expected = LevelGenerator.Generate(ConfigurationDatabase.Get<GeneratorConfig>(new ConfigurationId("generator")),
@@ -69,19 +69,19 @@ public sealed class EntryJobTests : EngineTest
         Load("Entry");
         Context.Show(new VictoryToken(new VictoryData("Amber Throne", Color.yellow)));
         UnityHost.Frame();
-        var victory = Assert.IsType<VictoryState>(Context.Current);
+        var victory = Assert.IsType<VictoryState>(Shown());
         Assert.Equal("Amber Throne", victory.GetComponentsInChildren<TMPro.TMP_Text>().First(t => t.name == "WinnerName").text);
         Assert.Equal(Color.yellow, victory.GetComponentsInChildren<UnityEngine.UI.Image>().First(i => i.name == "WinnerColor").color);
         UnityHost.ClickButton("MenuButton");
         UnityHost.Frame();
-        Assert.IsType<MainMenuState>(Context.Current);
+        Assert.IsType<MainMenuState>(Shown());
 
         Context.Show(new DefeatToken(new VictoryData("Crimson Horde", Color.red)));
         UnityHost.Frame();
-        Assert.IsType<DefeatState>(Context.Current);
+        Assert.IsType<DefeatState>(Shown());
         UnityHost.ClickButton("PlayAgainButton");
         UnityHost.Frame();
-        Assert.IsType<GameState>(Context.Current);
+        Assert.IsType<GameState>(Shown());
         Assert.Single(Object.FindObjectsOfType<GameState>());
     }
 }

@@ -27,7 +27,7 @@ public sealed class LandscapeJobTests : EngineTest
         Key(KeyCode.Escape);
         Assert.Equal("Entry", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         UnityHost.Frame();
-        Assert.IsType<MainMenuState>(Find<SceneContext>().Current);
+        Assert.IsType<MainMenuState>(Shown());
     }
 
     [Fact]

@@ -12,8 +12,6 @@ public sealed class SceneContext : MonoBehaviour
 
     private BaseScene _current;
 
-    public BaseScene Current => _current;
-
     public void Show(SceneToken token)
     {
         var prefab = Array.Find(scenes, s => s != null && s.TokenType == token.GetType());

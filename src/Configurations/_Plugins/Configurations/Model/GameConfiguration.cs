@@ -18,8 +18,6 @@ namespace Configurations.Model
 
         /// <summary>Display name; the id when the data file gives none.</summary>
         public string Name => string.IsNullOrEmpty(name) ? id.ToString() : name;
-
-        public override string ToString() => $"{GetType().Name}({id})";
     }
 
     /// <summary>Groups the fields that follow it in a configuration editor.</summary>
