@@ -226,7 +226,7 @@ public sealed class LandscapeJobTests : EngineTest
     public void FloatingText_SpawnsOnTheCanvasAtTheWorldPoint_LiftsFadesAndExpires()
     {
         var cam = Kit.Go("Camera", null, new Vector3(0, 0, -10)).AddComponent<Camera>();
-        cam.tag = "MainCamera";
+        cam.gameObject.tag = "MainCamera";
         var prefab = UnityHost.MakePrefab(Kit.Go("Floating"));
         var label = Kit.Go("Label", prefab.transform).AddComponent<TMPro.TextMeshProUGUI>();
         var curve = AnimationCurve.EaseInOut(0, 0, 1, 1);

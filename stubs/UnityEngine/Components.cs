@@ -19,7 +19,6 @@ namespace UnityEngine
     }
 
     public class Texture : Object { public int width, height; }
-    public class Texture2D : Texture { }
     public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7 }
     public class RenderTexture : Texture
     {

@@ -20,7 +20,6 @@ namespace UnityEngine
         public Vector2 normalized { get { float m = magnitude; return m > 1e-5f ? this / m : zero; } }
         public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
         public static float Dot(Vector2 a, Vector2 b) => a.x * b.x + a.y * b.y;
-        public static Vector2 Lerp(Vector2 a, Vector2 b, float t) { t = Mathf.Clamp01(t); return a + (b - a) * t; }
         public static Vector2 Scale(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
         public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
@@ -149,7 +148,6 @@ namespace UnityEngine
         public Vector3 scale;
         public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s) =>
             new Matrix4x4 { position = pos, rotation = q, scale = s };
-        public Vector3 MultiplyPoint3x4(Vector3 p) => position + rotation * Vector3.Scale(scale, p);
     }
 
     [Serializable]
@@ -159,13 +157,11 @@ namespace UnityEngine
         public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
         public Color(float r, float g, float b) : this(r, g, b, 1f) { }
         public static Color white => new Color(1, 1, 1);
-        public static Color black => new Color(0, 0, 0);
         public static Color red => new Color(1, 0, 0);
         public static Color green => new Color(0, 1, 0);
         public static Color blue => new Color(0, 0, 1);
         public static Color yellow => new Color(1, 0.92156863f, 0.015686275f);
         public static Color gray => new Color(0.5f, 0.5f, 0.5f);
-        public static Color grey => gray;
         public static Color clear => new Color(0, 0, 0, 0);
 
         public static Color Lerp(Color a, Color b, float t)
@@ -241,8 +237,6 @@ namespace UnityEngine
     {
         public const float PI = MathF.PI;
         public const float Deg2Rad = MathF.PI / 180f;
-        public const float Rad2Deg = 180f / MathF.PI;
-        public const float Infinity = float.PositiveInfinity;
         public static float Sin(float f) => MathF.Sin(f);
         public static float Cos(float f) => MathF.Cos(f);
         public static float Sqrt(float f) => MathF.Sqrt(f);
@@ -258,9 +252,7 @@ namespace UnityEngine
         public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;
         public static float Clamp01(float v) => Clamp(v, 0f, 1f);
         public static float Round(float f) => MathF.Round(f, MidpointRounding.ToEven);
-        public static float Floor(float f) => MathF.Floor(f);
         public static int CeilToInt(float f) => (int)MathF.Ceiling(f);
-        public static int FloorToInt(float f) => (int)MathF.Floor(f);
         public static int RoundToInt(float f) => (int)Round(f);
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
         public static float InverseLerp(float a, float b, float v) => a != b ? Clamp01((v - a) / (b - a)) : 0f;
@@ -320,7 +312,6 @@ namespace UnityEngine
     {
         static System.Random rng = new System.Random();
         public static void InitState(int seed) { rng = new System.Random(seed); }
-        public static float value => (float)rng.NextDouble();
         public static int Range(int min, int max) => min >= max ? min : rng.Next(min, max);
         public static float Range(float min, float max) => min + (float)rng.NextDouble() * (max - min);
         public static Quaternion rotation

@@ -59,10 +59,6 @@ namespace UnityEngine
             components.Add(t);
             UnityHost.Register(this);
         }
-        public GameObject(string name, params Type[] types) : this(name)
-        {
-            foreach (var t in types) AddComponent(t);
-        }
 
         public Transform transform => (Transform)components[0];
         public GameObject gameObject => this;
@@ -80,8 +76,6 @@ namespace UnityEngine
                 _layer = value;
             }
         }
-
-        public bool CompareTag(string t) => tag == t;
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
@@ -144,14 +138,12 @@ namespace UnityEngine
         public GameObject gameObject { get => _gameObject; internal set => _gameObject = value; }
         public Transform transform => gameObject.transform;
         public override string name { get => gameObject != null ? gameObject.name : base.name; set { if (gameObject != null) gameObject.name = value; else base.name = value; } }
-        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public Component GetComponent(Type type) => gameObject.GetComponent(type);
         public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
-        public bool CompareTag(string t) => gameObject.tag == t;
     }
 
     public class Behaviour : Component
@@ -177,7 +169,6 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine) => UnityHost.StartCoroutine(this, routine);
         public void StopCoroutine(Coroutine routine) { if (routine != null) UnityHost.StopCoroutine(routine); }
         public void StopAllCoroutines() => UnityHost.StopAllCoroutines(this);
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class ScriptableObject : Object
@@ -279,8 +270,6 @@ namespace UnityEngine
             get => anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot);
             set { var min = offsetMin; sizeDelta = value - min; anchoredPosition = min + Vector2.Scale(sizeDelta, pivot); }
         }
-
-        public Rect rect { get { var r = ScreenRect(); return new Rect(-pivot.x * r.width, -pivot.y * r.height, r.width, r.height); } }
 
         // The rectangle in screen pixels: a root overlay canvas covers the screen, children follow anchors.
         internal Rect ScreenRect()

@@ -43,8 +43,6 @@ namespace UnityEngine
         /// <summary>Host: the key goes down in the next frame and stays held.</summary>
         public static void Hold(KeyCode key) { if (!held.Contains(key)) down.Add(key); held.Add(key); }
         public static void Release(KeyCode key) { held.Remove(key); once.Remove(key); }
-        /// <summary>Host: the pointer moves to a screen point (no click).</summary>
-        public static void MoveMouse(Vector2 point) => mousePosition = point;
 
         internal static void EndFrame()
         {
@@ -64,7 +62,6 @@ namespace UnityEngine
 
     public static class Application
     {
-        public static bool isPlaying => true;
         public static void Quit() { UnityHost.QuitRequested = true; Debug.Log("Application.Quit"); }
     }
 
@@ -97,7 +94,6 @@ namespace UnityEngine
             Values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.String ? v.GetString() : defaultValue;
         public static void SetInt(string key, int value) { Values[key] = JsonSerializer.SerializeToElement(value); dirty = true; }
         public static void SetString(string key, string value) { Values[key] = JsonSerializer.SerializeToElement(value); dirty = true; }
-        public static bool HasKey(string key) => Values.ContainsKey(key);
         public static void DeleteKey(string key) { if (Values.Remove(key)) dirty = true; }
         public static void DeleteAll() { Values.Clear(); dirty = true; }
         public static void Save() { if (dirty) { File.WriteAllText(path, JsonSerializer.Serialize(Values)); dirty = false; } }

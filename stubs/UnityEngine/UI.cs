@@ -31,7 +31,6 @@ namespace UnityEngine.UI
     {
         public Color color = Color.white;
         public bool raycastTarget = true;
-        public RectTransform rectTransform => (RectTransform)transform;
     }
 
     public class MaskableGraphic : Graphic { }
