@@ -127,6 +127,9 @@ public sealed class BoardJobTests : BoardTest
         Until(() => Combat.waitingForPlayerRoll);
         Assert.True(Logged("Следующий враг: Orc"));
         Assert.Equal(6, Combat.CurrentEnemyVitality);
+        var slots = Field<Renderer[]>(GameUI.instance.enemyPanel, "slotRenderers");
+        Assert.Equal(orc.GetComponent<Renderer>().sharedMaterial.color, slots[0].material.color);
+        Assert.Equal(new Color(0.35f, 0.35f, 0.35f), slots[1].material.color);   // stays grey when the Orc is selected
     }
 
     [Fact]

@@ -71,7 +71,7 @@ public class EnemyPanelUI : MonoBehaviour
             SetLayerRecursive(slot, uiLayer);
             slots[i] = slot;
 
-            slotRenderers[i] = slot.GetComponentInChildren<Renderer>();
+            slotRenderers[i] = slot.GetComponentInChildren<Renderer>(true);
 
             // Запоминаем базовый цвет из рендерера модели врага
             baseColors[i] = new Color(0.8f, 0.2f, 0.2f);
@@ -89,7 +89,7 @@ public class EnemyPanelUI : MonoBehaviour
             SetLayerRecursive(outlineGo, uiLayer);
 
             // Белый материал
-            Renderer outRend = outlineGo.GetComponentInChildren<Renderer>();
+            Renderer outRend = outlineGo.GetComponentInChildren<Renderer>(true);
             if (outRend != null) outRend.material = whiteMat;
 
             // Скрываем — включится при выборе
@@ -117,7 +117,7 @@ public class EnemyPanelUI : MonoBehaviour
 
         for (int i = 0; i < slotRenderers.Length; i++)
         {
-            if (slotRenderers[i] != null)
+            if (slotRenderers[i] != null && (enemyTokens[i] == null || !enemyTokens[i].isDead))
                 slotRenderers[i].material.color = baseColors[i];
 
             bool selected = (i == selectedIndex) && (enemyTokens[i] == null || !enemyTokens[i].isDead);

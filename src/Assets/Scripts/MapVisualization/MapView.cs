@@ -38,7 +38,7 @@ public class MapView : MonoBehaviour
             go.name              = $"Region_{region.Id}";
             go.transform.position = new Vector3(region.X, 0f, region.Z);
 
-            var rv = go.GetComponent<RegionView>() ?? go.AddComponent<RegionView>();
+            if (!go.TryGetComponent<RegionView>(out var rv)) rv = go.AddComponent<RegionView>();
             rv.Initialize(region, config, map, terrain, assets);
             _views[region.Id] = rv;
         }
