@@ -39,7 +39,7 @@ public class BoardManager : MonoBehaviour
     }
 
     // ─────────────────────────────────────────
-    // ЧАСТЬ 1 — ПРОВЕРКА ЦЕПОЧКИ
+    // ПРОВЕРКА ЦЕПОЧКИ
     // ─────────────────────────────────────────
     void ValidateChain()
     {
@@ -70,8 +70,8 @@ public class BoardManager : MonoBehaviour
     }
 
     // ─────────────────────────────────────────
-    // ЧАСТЬ 2 — РАССТАНОВКА ФИШЕК
-    // ЧАСТЬ 5 — ЗАКРЫТЫЕ ФИШКИ
+    // РАССТАНОВКА ФИШЕК
+    // ЗАКРЫТЫЕ ФИШКИ
     // ─────────────────────────────────────────
     void PlaceTokensOnStart()
     {
@@ -97,7 +97,7 @@ public class BoardManager : MonoBehaviour
                 if (t != null) t.gameObject.SetActive(false);
     }
 
-    // ЧАСТЬ 5 — открытие закрытой фишки
+    // Открытие закрытой фишки
     public void UnlockToken(int slotIndex)
     {
         if (lockedTokens == null || slotIndex < 0 || slotIndex >= lockedTokens.Length)
@@ -136,7 +136,7 @@ public class BoardManager : MonoBehaviour
     }
 
     // ─────────────────────────────────────────
-    // ЧАСТЬ 4а — СБОР КЛЕТОК ДЛЯ AI ПУТИ
+    // СБОР КЛЕТОК ДЛЯ AI ПУТИ
     // ─────────────────────────────────────────
     public Cell[] GetAllCells()
     {

@@ -5,12 +5,12 @@ public class Cell : MonoBehaviour
 {
     public int       index;
     public CellType  type;
-    public Cell[]    nextCells;       // ЧАСТЬ 1 — следующие клетки цепочки
+    public Cell[]    nextCells;       // Следующие клетки цепочки
 
-    // ЧАСТЬ 7 — телепорт для Portal клеток
+    // Телепорт для Portal клеток
     public Cell      portalDestination;
 
-    // ЧАСТЬ 6 — враги (назначаются в редакторе или через EnemyConfig)
+    // Враги (назначаются в редакторе или через EnemyConfig)
     public EnemyConfig enemy;
 
     public UpgradeCell upgradeCell; // назначается только на Upgrade клетках

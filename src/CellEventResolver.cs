@@ -10,7 +10,7 @@ public static class CellEventResolver
 {
     public static BoardManager board;
 
-    // ЧАСТЬ 3 — вызывается из GameManager и CardManager
+    // Вызывается из GameManager и CardManager
     public static void Resolve(Cell cell, Token token)
     {
         // Апгрейд работает на любой клетке где лежит карта HealToken
@@ -60,7 +60,7 @@ public static class CellEventResolver
     }
 
     // ─────────────────────────────────────────
-    // ЧАСТЬ 2 — АЛТАРЬ
+    // АЛТАРЬ
     // ─────────────────────────────────────────
     static void ResolveAltar(Token token)
     {
@@ -79,7 +79,7 @@ public static class CellEventResolver
     }
 
     // ─────────────────────────────────────────
-    // ЧАСТЬ 7 — ПОРТАЛ
+    // ПОРТАЛ
     // ─────────────────────────────────────────
     static void ResolvePortal(Token token)
     {
@@ -107,7 +107,7 @@ public static class CellEventResolver
     }
 
     // ─────────────────────────────────────────
-    // ЧАСТЬ 5 — ЛОВУШКА
+    // ЛОВУШКА
     // ─────────────────────────────────────────
     static void ResolveTrap(Token token)
     {
@@ -158,7 +158,7 @@ public static class CellEventResolver
     }
 
     // ─────────────────────────────────────────
-    // ЧАСТЬ 4 — ДУО КЛЕТКА
+    // ДУО КЛЕТКА
     // ─────────────────────────────────────────
     static void CheckDuo(Cell cell, Token token)
     {
@@ -175,7 +175,7 @@ public static class CellEventResolver
     }
 
     // ─────────────────────────────────────────
-    // ЧАСТЬ 6 — БОЕВАЯ КЛЕТКА
+    // БОЕВАЯ КЛЕТКА
     // ─────────────────────────────────────────
     static void StartCombatSequence(Cell cell, Token token)
     {

@@ -5,7 +5,6 @@ public class GameManager : MonoBehaviour
     public static GameManager instance;
     public BoardManager boardManager;
 
-    // ======= ИЗМЕНЕНИЯ 25.03.26 =======
     private Cell pendingCombatCell;          // Клетка, где был застрявший в бою
     private System.Collections.Generic.List<Token> pendingParticipants;
     private Token pendingTriggeringToken;    // фишка, из-за которой бой начался
@@ -96,7 +95,6 @@ public class GameManager : MonoBehaviour
     {
         if (ResultShowing()) return;
 
-        // ======= ИЗМЕНЕНИЯ 25.03.26 =======
         if (CombatManager.instance.combatActive)
         {
             if (CombatManager.instance.waitingForPlayerRoll && GameUI.instance != null)
@@ -219,7 +217,7 @@ public class GameManager : MonoBehaviour
         }, -1);
     }
 
-    // ======= НОВОЕ: кнопка апгрейда =======
+    // ======= Кнопка апгрейда =======
 
     bool UpgradeIsApplicable(UpgradeCell uc, Token token)
     {
@@ -411,8 +409,6 @@ public class GameManager : MonoBehaviour
         Debug.Log("Апгрейд применён: " + uc.upgradeType);
     }
 
-    // ======= КОНЕЦ НОВОГО =======
-    
 
     // Методы
     public void SelectToken(int i)
@@ -436,7 +432,6 @@ public class GameManager : MonoBehaviour
         currentTokenIndex = i;
         Debug.Log("Выбрана фишка: " + token.tokenClass);
 
-        // ======= ИЗМЕНЕНИЯ 25.03.26 =======
         if (GameUI.instance != null) GameUI.instance.OnTokenSelected(i);
         RefreshPendingCombat();  // пересчитать участников под НОВУЮ выбранную фишку
 
@@ -496,7 +491,6 @@ void RollAndMove()
         return i < offsets.Length ? offsets[i] : Vector3.zero;
     }
 
-    // ======= ИЗМЕНЕНИЯ 25.03.26 =======
     // Запоминает боевую клетку и фишку, из-за которой начался бой.
     public void SetPendingCombat(Cell cell, Token triggeringToken)
     {
@@ -583,7 +577,6 @@ void RollAndMove()
         Debug.Log("=== GAME OVER — все фишки погибли ===");
     }
 
-    // ======= ИЗМЕНЕНИЯ 25.03.26 =======
     // Фишка на боевой клетке, если на её клетке есть живой враг.
     bool TokenOnBattleCell(Token token)
     {
@@ -593,7 +586,6 @@ void RollAndMove()
         return false;
     }
 
-    // ======= ИЗМЕНЕНИЯ 25.03.26 =======
     // Хелперы выделения боевых участников/врагов. Клавиши 1-6 в режиме боя:
     // удерживать Shift — выбор цели-врага, иначе — выбор участника боя (фишки).
 
