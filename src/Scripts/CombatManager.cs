@@ -299,7 +299,7 @@ public class CombatManager : MonoBehaviour
         {
             if (e.config != null && e.config.isFinalBoss) { isBoss = true; break; }
         }
-        bool bossfightMusicStarted = false;
+        bool finalBossKilled = false;
 
         // Первый враг — выбранный
         selectedEnemyToken = battleCell.enemies[0];
@@ -374,7 +374,7 @@ public class CombatManager : MonoBehaviour
 
                 // Гарантируем смерть.
                 if (killed != null && !killed.isDead) killed.Die();
-                if (killed != null && killed.config != null && killed.config.isFinalBoss) bossfightMusicStarted = true;
+                if (killed != null && killed.config != null && killed.config.isFinalBoss) finalBossKilled = true;
 
                 // Авто-сбор бисера с убитого врага.
                 if (killed != null && killed.config != null && killed.config.biserReward > 0 && BiserManager.instance != null)
@@ -431,7 +431,7 @@ public class CombatManager : MonoBehaviour
         {
             Debug.Log("=== ПОБЕДА! ===");
             // После победы над финальным боссом обычный звук победы не играет
-            if (!bossfightMusicStarted && AudioManager.instance != null)
+            if (!finalBossKilled && AudioManager.instance != null)
                 AudioManager.instance.PlayCombatVictory();
         }
         else
@@ -453,7 +453,7 @@ public class CombatManager : MonoBehaviour
 
         bool allEnemiesDead = battleCell.enemies.Count == 0;
 
-        if (bossfightMusicStarted && allEnemiesDead)
+        if (finalBossKilled && allEnemiesDead)
         {
             // Final boss defeated: skip the combat result UI and show the victory screen.
             if (GameUI.instance != null && GameUI.instance.victoryUI != null)

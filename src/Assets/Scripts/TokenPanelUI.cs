@@ -229,8 +229,8 @@ public class TokenPanelUI : MonoBehaviour
         int panel = gameTokenIndex;
         if (participantTokens != null)
         {
-            Token all_t = GameManager.instance.boardManager.tokens[gameTokenIndex];
-            panel = GetPanelIndex(all_t);
+            Token token = GameManager.instance.boardManager.tokens[gameTokenIndex];
+            panel = GetPanelIndex(token);
         }
         if (panel < 0 || panel >= slotRenderers.Length) return;
         if (slotRenderers[panel] != null)

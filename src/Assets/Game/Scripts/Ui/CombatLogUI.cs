@@ -64,7 +64,7 @@ public sealed class CombatLogUI : MonoBehaviour
         string regionName = region?.Name ?? $"Region {round.RegionId}";
 
         var lines = new List<string>();
-        string vs = round.IsGarrison ? $"attacks {defender}" : $"attacks {defender}";
+        string vs = $"attacks {defender}";
         lines.Add($"⚔  {regionName}  —  {attacker} {vs}");
 
         foreach (var roll in round.AttackerRolls)
@@ -133,17 +133,17 @@ public sealed class CombatLogUI : MonoBehaviour
     public void LogCardBought(FactionModel faction, CardConfig card, int cost)
     {
         string name = faction?.Name ?? "?";
-        string card_ = card?.Name ?? "?";
-        AddLine($"{name} buys {card_} (−{cost} gold)");
+        string cardName = card?.Name ?? "?";
+        AddLine($"{name} buys {cardName} (−{cost} gold)");
     }
 
     public void LogCardPlayed(FactionModel faction, CardConfig card, string targetName = null)
     {
         string name  = faction?.Name ?? "?";
-        string card_ = card?.Name ?? "?";
+        string cardName = card?.Name ?? "?";
         string msg   = targetName != null
-            ? $"{name} plays {card_} on {targetName}"
-            : $"{name} plays {card_}";
+            ? $"{name} plays {cardName} on {targetName}"
+            : $"{name} plays {cardName}";
         AddLine(msg);
     }
 

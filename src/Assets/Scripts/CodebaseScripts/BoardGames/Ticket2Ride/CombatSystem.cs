@@ -32,16 +32,16 @@ public static class CombatSystem
         foreach (ArmyModel army in armies)
         {
             if (army.FactionId == region.FactionId)
-                attackers.Add(army);
-            else
                 defenders.Add(army);
+            else
+                attackers.Add(army);
         }
 
-        int attackerFactionId = defenders.Count > 0 ? defenders[0].FactionId : -1;
-        ArmyRoll[] attackerRolls = RollArmies(defenders, rng);
+        int attackerFactionId = attackers.Count > 0 ? attackers[0].FactionId : -1;
+        ArmyRoll[] attackerRolls = RollArmies(attackers, rng);
         int attackerTotal = attackerRolls.Length > 0 ? attackerRolls[0].Total : 0;
 
-        bool isGarrison = (attackers.Count == 0);
+        bool isGarrison = (defenders.Count == 0);
         int garrisonRoll = 0;
         ArmyRoll[] defenderRolls;
         int defenderTotal;
@@ -54,7 +54,7 @@ public static class CombatSystem
         }
         else
         {
-            defenderRolls = RollArmies(attackers, rng);
+            defenderRolls = RollArmies(defenders, rng);
             defenderTotal = defenderRolls.Length > 0 ? defenderRolls[0].Total : 0;
         }
 

@@ -26,7 +26,7 @@ public sealed class FactionSettings : ScriptableObject
     [SerializeField]
     private ResourceAmount[] startResources;
     
-    public Faction this[int factiopnId] => GetFaction(factiopnId);
+    public Faction this[int factionId] => GetFaction(factionId);
     
     private float timer;
     
