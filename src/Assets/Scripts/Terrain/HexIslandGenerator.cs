@@ -9,7 +9,7 @@ public static class HexIslandGenerator
     private static readonly (float threshold, Color color)[] Biomes =
     {
         (0.22f, new Color(0.05f, 0.10f, 0.45f)), // deep ocean
-        (0.33f, new Color(0.10f, 0.28f, 0.70f)), // shallow water
+        (WaterLevel, new Color(0.10f, 0.28f, 0.70f)), // shallow water
         (0.38f, new Color(0.76f, 0.72f, 0.48f)), // sand / beach
         (0.52f, new Color(0.30f, 0.65f, 0.22f)), // grassland
         (0.65f, new Color(0.18f, 0.48f, 0.12f)), // forest / hills

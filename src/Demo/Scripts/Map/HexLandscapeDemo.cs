@@ -89,7 +89,7 @@ public sealed class HexLandscapeDemo : MonoBehaviour
         int rows = _landscape.Rows;
         float t = Time.time;
         float waterLevel = _landscape.MinHeight +
-            0.33f * (_landscape.MaxHeight - _landscape.MinHeight);
+            HexIslandGenerator.WaterLevel * (_landscape.MaxHeight - _landscape.MinHeight);
 
         for (int r = 0; r < rows; r++)
             for (int c = 0; c < cols; c++)
@@ -108,8 +108,7 @@ public sealed class HexLandscapeDemo : MonoBehaviour
                 _heights[idx] = baseY + wave;
 
                 float b = 1f + (wave / waveAmplitude) * 0.15f;
-                Color waterTint = _baseColors[idx] * b;
-                _colors[idx] = waterTint;
+                _colors[idx] = _baseColors[idx] * b;
             }
     }
 
@@ -155,9 +154,8 @@ public sealed class HexLandscapeDemo : MonoBehaviour
                 if (Mathf.Abs(addY) > 0.0001f)
                 {
                     _heights[idx] = _heights[idx] + addY;
-                    Color rippleTint = Color.Lerp(_colors[idx], Color.white,
+                    _colors[idx] = Color.Lerp(_colors[idx], Color.white,
                         Mathf.Abs(addY) * 2f);
-                    _colors[idx] = rippleTint;
                 }
             }
     }
