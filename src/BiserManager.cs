@@ -32,8 +32,7 @@ public class BiserManager : MonoBehaviour
     void Save()
     {
         PlayerPrefs.SetInt(TOTAL_KEY, totalBiser);
-        var kl = new List<string>(killedEnemies);
-        PlayerPrefs.SetString(KILLED_KEY, string.Join(",", kl.ToArray()));
+        PlayerPrefs.SetString(KILLED_KEY, string.Join(",", killedEnemies));
         PlayerPrefs.Save();
     }
 

@@ -84,12 +84,11 @@ public class Token : MonoBehaviour
             if (e.type == StatusType.Slow) final -= e.magnitude;
             if (e.type == StatusType.Haste) final += e.magnitude;
         }
-        final = Mathf.Max(1, final);
-        return final;
+        return Mathf.Max(1, final);
     }
 
 
-    // Урон и Хилл — 1 кубик = 6 vitality (новая система)
+    // Урон и Хилл — 1 кубик = 6 vitality
     public void TakeDamage(int dots = 1)
     {
         if (HasStatus(StatusType.Shield))

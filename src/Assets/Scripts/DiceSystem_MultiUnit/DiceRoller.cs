@@ -219,12 +219,11 @@ public class DiceRoller : MonoBehaviour
             DiceType   type   = (activeDiceTypes != null && i < activeDiceTypes.Length) ? activeDiceTypes[i] : null;
             int        result = (type != null) ? type.Roll() : UnityEngine.Random.Range(1, 7);
             int        face   = (type != null) ? type.GetFaceIndex(result) : result - 1;
-            int        captured = result;
             inFlight++;
             sequentialNextDie = 1;
             if (AudioManager.instance != null) AudioManager.instance.PlayDiceRollSingle();
             StartCoroutine(UnitAnimate(units[i], face, false, () => {
-                total += captured;
+                total += result;
                 inFlight--;
             }));
         }
@@ -241,13 +240,12 @@ public class DiceRoller : MonoBehaviour
                 DiceType   type   = (activeDiceTypes != null && i < activeDiceTypes.Length) ? activeDiceTypes[i] : null;
                 int        result = (type != null) ? type.Roll() : UnityEngine.Random.Range(1, 7);
                 int        face   = (type != null) ? type.GetFaceIndex(result) : result - 1;
-                int        captured = result;
                 inFlight++;
                 dieIndex++;
                 sequentialNextDie = dieIndex;
                 if (AudioManager.instance != null) AudioManager.instance.PlayDiceRollSingle();
                 StartCoroutine(UnitAnimate(units[i], face, false, () => {
-                    total += captured;
+                    total += result;
                     inFlight--;
                 }));
             }
@@ -312,8 +310,7 @@ public class DiceRoller : MonoBehaviour
         int pending = count;
         for (int i = 0; i < count; i++)
         {
-            int capturedFace = faces[i];
-            StartCoroutine(UnitAnimate(units[i], capturedFace, isShake, () => pending--));
+            StartCoroutine(UnitAnimate(units[i], faces[i], isShake, () => pending--));
         }
 
         yield return new WaitUntil(() => pending <= 0);

@@ -112,21 +112,18 @@ public static class CardSystem
 
             case CardEffectType.SpawnArmy:
                 if (targetRegionId == null || effect.Army == null) break;
-                var newArmy = new ArmyModel(faction.Id, effect.Army, targetRegionId.Value);
-                map.Armies.Add(newArmy);
+                map.Armies.Add(new ArmyModel(faction.Id, effect.Army, targetRegionId.Value));
                 map.AssignSlots(targetRegionId.Value);
                 break;
 
             case CardEffectType.PlaceBuilding:
                 if (targetRegionId == null || effect.Building == null) break;
-                var reg = map.GetRegion(targetRegionId.Value);
-                reg.Building = effect.Building;
+                map.GetRegion(targetRegionId.Value).Building = effect.Building;
                 break;
 
             case CardEffectType.Terraform:
                 if (targetRegionId == null) break;
-                var terReg = map.GetRegion(targetRegionId.Value);
-                terReg.Terrain = effect.Terrain;
+                map.GetRegion(targetRegionId.Value).Terrain = effect.Terrain;
                 break;
 
             case CardEffectType.DestroyArmy:

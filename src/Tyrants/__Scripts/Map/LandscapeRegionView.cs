@@ -237,8 +237,7 @@ public sealed class LandscapeRegionView : MonoBehaviour
             _nearest[i] = FindNearest(cx, cz, map, noisy: false);
 
             // Noisy Voronoi — biome/terrain type so borders drift organically.
-            int noisyId = FindNearest(cx, cz, map, noisy: true);
-            _nearestNoisy[i] = noisyId;
+            _nearestNoisy[i] = FindNearest(cx, cz, map, noisy: true);
 
             _heights[i] = ComputeHeight(cx, cz, _nearest[i], offsetX, offsetZ);
         }

@@ -19,7 +19,7 @@ public sealed class DiceSpawner : ScriptableObject
             return null;
         }
 
-        DiceView view = Instantiate(dicePrefab, worldPos + (Vector3)offset,
+        DiceView view = Instantiate(dicePrefab, worldPos + offset,
             Quaternion.identity, parent);
         view.Initialize(value, color);
         return view;
