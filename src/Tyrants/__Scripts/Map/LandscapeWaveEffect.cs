@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>
 /// Animates wave ripples on sea columns of a <see cref="HexLandscape"/>.
 /// All layers are summed per column per frame into a single height buffer
-/// and a single colour buffer registered as global effects on the hook bus.
+/// and a single colour buffer registered as effects on the landscape.
 ///
 /// Optimised: flat indexing, per-layer pre-computed spatial dot-product indices,
 /// and a shared sine lookup table (no per-column Sin/Cos calls).
