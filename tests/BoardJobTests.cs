@@ -97,6 +97,13 @@ public sealed class BoardJobTests : BoardTest
         Assert.False(result.IsShowing);
         Assert.False(Combat.combatActive);
         Assert.True(Logged("Групповой бой завершён"));
+
+        int goblinVitality = goblin.currentVitality;
+        Key(KeyCode.T);                                         // a single fight after the group fight
+        Combat.enemyDiceRoller.SetDice(new[] { Fixed(1) });
+        Key(KeyCode.Space);
+        Until(() => Logged("Goblin получил 5 урона, HP: 1"));
+        Assert.Equal(goblinVitality, goblin.currentVitality);   // the group fight's enemy keeps its vitality
     }
 
     [Fact]
@@ -141,6 +148,16 @@ public sealed class BoardJobTests : BoardTest
         Assert.True(Logged("=== БОЙ: Warrior vs Goblin ==="));
         Key(KeyCode.Space);
         Until(() => Logged("--- Новый раунд ---"));
+
+        Until(() => Combat.waitingForPlayerRoll);
+        Warrior.vitality = 1;
+        Warrior.dice = new[] { Fixed(1) };
+        Combat.SelectCombatParticipant(Warrior);
+        Combat.enemyDiceRoller.SetDice(new[] { Fixed(6) });
+        Key(KeyCode.Space);
+        Until(() => Logged("=== ПОРАЖЕНИЕ ==="));
+        Assert.True(Warrior.isDead);
+        Assert.False(Logged("=== ПОБЕДА! ==="));
     }
 
     [Fact]

@@ -66,6 +66,7 @@ public class CombatManager : MonoBehaviour
     {
         currentToken = token;
         currentEnemy = enemy;
+        currentEnemyToken = null;
         enemyVitality = startVitality <= 0 ? enemy.vitality : startVitality;
         onCombatEnd = onEnd;
         combatActive = true;
@@ -216,9 +217,9 @@ public class CombatManager : MonoBehaviour
         enemyDiceRoller.Hide();
         if (currentToken != null) currentToken.RemoveStatus(StatusType.Stun);
 
-        if (currentToken.vitality <= 0 && !currentToken.isDead)
+        if (currentToken.vitality <= 0)
         {
-            currentToken.Die();
+            if (!currentToken.isDead) currentToken.Die();
             Debug.Log("=== ПОРАЖЕНИЕ ===");
             GameManager.instance.CheckGameOver();
         }
