@@ -418,6 +418,15 @@ public sealed class StrategyRuleTests : EngineTest
             text.text.Split('\n'));
 
         log.Clear();
+        var defender = Army(map, 1, 0);
+        log.LogCombatRound(new CombatRound
+        {
+            RegionId = 1, AttackerFactionId = 1, DefenderFactionId = 0, AttackerRetreats = true, AttackerRetreatedToRegionId = -1,
+            AttackerRolls = new[] { new ArmyRoll { Army = attacker, Roll = 2 } }, DefenderRolls = new[] { new ArmyRoll { Army = defender, Roll = 3 } },
+        }, map.Regions[1], map);
+        Assert.Equal("  Azure holds — attackers retreat!", text.text.Split('\n')[^2]);   // defending armies, not a garrison
+
+        log.Clear();
         log.LogTurnStart(map.Factions[0], 2);
         log.LogCardBought(map.Factions[0], Config<CardConfig>("card_tax"), 0);
         log.LogCardPlayed(map.Factions[0], Config<CardConfig>("card_frost"), "R1");

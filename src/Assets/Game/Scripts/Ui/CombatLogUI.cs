@@ -86,7 +86,7 @@ public sealed class CombatLogUI : MonoBehaviour
 
         if (round.AttackerRetreats)
         {
-            lines.Add($"  Garrison holds — attackers retreat!");
+            lines.Add($"  {defender} holds — attackers retreat!");
             if (round.AttackerRetreatedToRegionId >= 0)
             {
                 string retreatRegion = map.GetRegion(round.AttackerRetreatedToRegionId)?.Name
