@@ -151,6 +151,12 @@ public sealed class LandscapeJobTests : EngineTest
         for (int i = 0; i < 20; i++) { UnityHost.Frame(); seen.Add(Graphics.InstancesThisFrame.Select(x => x.matrix.position.y).ToArray()); }
         Assert.True(seen.Select(s => s[7]).Distinct().Count() > 5);
         Assert.Single(seen.Select(s => s[1]).Distinct());
+
+        heights[7] = 1f;                                             // new data: that sea column is land now
+        landscape.SetData(heights, new Color[landscape.Count]);
+        UnityHost.Frame();
+        Assert.Equal(seen[0][1], Graphics.InstancesThisFrame[7].matrix.position.y);
+        Assert.Equal(Color.clear, (Color)Field<Vector4[]>(landscape, "_colorVecs")[7]);
     }
 
     [Fact]

@@ -147,6 +147,8 @@ public sealed class LandscapeWaveEffect : MonoBehaviour
             landscape.RegisterHeightEffect(_heightBuffer);
             landscape.RegisterColorEffect(_colorBuffer);
         }
+        Array.Clear(_heightBuffer, 0, n);   // columns that are no longer sea keep no wave
+        Array.Clear(_colorBuffer, 0, n);
 
         // ── Per-layer spatial indices & time speeds ─────────────────────────
         _spatialIdx = new int[layerCount][];
