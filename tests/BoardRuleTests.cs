@@ -180,6 +180,15 @@ public sealed class BoardRuleTests : BoardTest
         Key(KeyCode.Space);                                     // no points left
         Assert.Equal(0, Combat.shakePoints);
         Assert.Equal(1, UnityHost.Log.Count(l => l.StartsWith("Тряска!")));
+
+        var roller = Combat.playerDiceRoller;                   // a shake of dice still on display
+        roller.SetDice(new[] { Fixed(3) });
+        roller.ResetToDisplay();
+        int shaken = 0;
+        roller.ShakeRoll(r => shaken = r);
+        Until(() => shaken == 3);
+        UnityHost.Run(0.2f);
+        Assert.Equal(Quaternion.identity.ToString(), roller.units[0].diceCube.rotation.ToString());   // the rolled face stays up
     }
 
     [Fact]

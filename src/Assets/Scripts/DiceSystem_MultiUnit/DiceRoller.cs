@@ -385,6 +385,7 @@ public class DiceRoller : MonoBehaviour
         else
         {
             // Shake: только визуальные прыжки на месте приземления
+            if (u.glassball != null) u.glassball.SetActive(false);
             float jumpHeight = bounceHeight * 4f;
             float t = 0f;
             while (t < 1f)
