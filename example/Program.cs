@@ -10,7 +10,7 @@ public static class Program
 {
     public static int Main(string[] args)
     {
-        string scene = args.FirstOrDefault(a => !a.StartsWith("--")) ?? "Entry";
+        string scene = args.Where((a, i) => !a.StartsWith("--") && (i == 0 || args[i - 1] != "--seed")).FirstOrDefault() ?? "Entry";
         int seedAt = Array.IndexOf(args, "--seed");
         if (seedAt >= 0 && seedAt + 1 < args.Length) UnityEngine.Random.InitState(int.Parse(args[seedAt + 1]));
 
@@ -40,18 +40,18 @@ public static class Program
 
     static bool Execute(string[] w)
     {
-        float F(int i) => float.Parse(w[i], CultureInfo.InvariantCulture);
+        bool F(int i, out float value) => float.TryParse(w[i], NumberStyles.Float, CultureInfo.InvariantCulture, out value);
         switch (w[0])
         {
             case "key" when w.Length == 2 && Enum.TryParse(w[1], out KeyCode k): Input.Press(k); UnityHost.Frame(); return true;
             case "hold" when w.Length == 2 && Enum.TryParse(w[1], out KeyCode k): Input.Hold(k); return true;
             case "release" when w.Length == 2 && Enum.TryParse(w[1], out KeyCode k): Input.Release(k); return true;
-            case "click" when w.Length == 3: UnityHost.Click(new Vector2(F(1), F(2))); UnityHost.Frame(); return true;
+            case "click" when w.Length == 3 && F(1, out float x) && F(2, out float y): UnityHost.Click(new Vector2(x, y)); UnityHost.Frame(); return true;
             case "button" when w.Length >= 2:
                 if (!UnityHost.ClickButton(string.Join(" ", w.Skip(1)))) Console.WriteLine("no active button named " + string.Join(" ", w.Skip(1)));
                 UnityHost.Frame();
                 return true;
-            case "wait" when w.Length == 2: UnityHost.Run(F(1)); return true;
+            case "wait" when w.Length == 2 && F(1, out float seconds): UnityHost.Run(seconds); return true;
             case "screen": Screen(); return true;
             case "objects": Objects(); return true;
             case "quit": UnityHost.QuitRequested = true; return true;

@@ -49,6 +49,20 @@ public sealed class EntryJobTests : EngineTest
     }
 
     [Fact]
+    public void Player_TakesTheSceneAfterTheSeed_ABadNumberGetsTheUsageHint()
+    {
+        var output = new System.IO.StringWriter();
+        System.Console.SetOut(output);
+        System.Console.SetIn(new System.IO.StringReader("wait x; click 1 y; quit"));
+        try { Assert.Equal(0, Program.Main(new[] { "--seed", "3", "Battle" })); }
+        finally { System.Console.SetOut(new System.IO.StreamWriter(System.Console.OpenStandardOutput()) { AutoFlush = true }); }
+
+        Assert.NotNull(Find<BattleController>());
+        Assert.Equal(2, output.ToString().Split('\n').Count(l => l.StartsWith("? commands")));
+        Assert.Contains("player stopped", output.ToString());
+    }
+
+    [Fact]
     public void CombatLog_ToggleButtonOpensAndClosesThePanel()
     {
         Load("Entry");
