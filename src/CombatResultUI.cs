@@ -43,6 +43,8 @@ public class CombatResultUI : MonoBehaviour
 
     // Все временные GameObject-ы для явного Destroy() на Dismiss.
     private readonly List<GameObject> spawned = new List<GameObject>();
+    // Материалы индикаторов — уничтожаются вместе с ними.
+    private readonly List<Material> spawnedMaterials = new List<Material>();
 
     // Снимок: UICamera рисует 3D в RenderTexture, который показывается
     // через RawImage на полноэкранном Canvas.
@@ -74,6 +76,8 @@ public class CombatResultUI : MonoBehaviour
         foreach (Transform child in transform) Destroy(child.gameObject);
         foreach (var go in spawned) if (go != null) Destroy(go);
         spawned.Clear();
+        foreach (var m in spawnedMaterials) Destroy(m);
+        spawnedMaterials.Clear();
         StopAllCoroutines();
         RestoreCamera(); // На случай повторного Show, пока ещё идёт предыдущий
 
@@ -189,6 +193,7 @@ public class CombatResultUI : MonoBehaviour
             if (ren != null)
             {
                 ren.material = new Material(ren.sharedMaterial);
+                spawnedMaterials.Add(ren.material);
                 ren.material.color = s.survived ? s.tokenColor : new Color(0.33f, 0.33f, 0.33f);
             }
             spawned.Add(indicator);
@@ -395,6 +400,8 @@ public class CombatResultUI : MonoBehaviour
         foreach (var go in spawned)
             if (go != null) Destroy(go);
         spawned.Clear();
+        foreach (var m in spawnedMaterials) Destroy(m);
+        spawnedMaterials.Clear();
         RestoreCamera();
 
         var callback = onDismissCallback;
@@ -413,6 +420,7 @@ public class CombatResultUI : MonoBehaviour
         if (resultRT != null)
         {
             resultRT.Release();
+            Destroy(resultRT);
             resultRT = null;
         }
     }

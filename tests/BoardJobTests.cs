@@ -82,6 +82,9 @@ public sealed class BoardJobTests : BoardTest
         Warrior.dice = new[] { Fixed(6) };
         Key(KeyCode.Space);
         Assert.True(Combat.combatActive && Combat.waitingForPlayerRoll);
+        var materials = new[] { GameUI.instance.enemyPanel, (Object)GameUI.instance.tokenPanel }
+            .SelectMany(p => new Object[] { Field<Renderer[]>(p, "slotRenderers")[0].material, Field<GameObject[]>(p, "outlines")[0].GetComponentInChildren<Renderer>(true).sharedMaterial })
+            .ToList();
 
         Key(KeyCode.Space);
         Until(() => goblin.isDead);
@@ -93,8 +96,12 @@ public sealed class BoardJobTests : BoardTest
         UnityHost.Run(1f);
         Key(KeyCode.Space);                                     // skip the animation
         Assert.NotNull(Active("OKBtn"));
+        materials.Add(Field<Camera>(result, "uiCamera").targetTexture);
+        materials.Add(Field<System.Collections.Generic.List<GameObject>>(result, "spawned")
+            .Select(g => g.GetComponentInChildren<Renderer>()).First(r => r != null).sharedMaterial);   // the row's token indicator
         Key(KeyCode.Space);                                     // close
         Assert.False(result.IsShowing);
+        Assert.All(materials, m => Assert.True(m == null));    // the panels' and the report's materials and texture are freed
         Assert.False(Combat.combatActive);
         Assert.True(Logged("Групповой бой завершён"));
 

@@ -219,8 +219,10 @@ public sealed class LandscapeJobTests : EngineTest
         Assert.Equal(Quaternion.Euler(0, 0, 40).ToString(), clonedMesh.localRotation.ToString());
         Assert.Equal(Color.red, clonedMesh.GetComponent<Renderer>().material.color);
         Assert.Equal(Color.white, mesh.GetComponent<Renderer>().sharedMaterial.color);   // the prefab keeps its colour
+        var material = clonedMesh.GetComponent<Renderer>().material;
         UnityHost.Run(1.1f);
         Assert.True(view == null);
+        Assert.True(material == null);                               // its material copy goes with it
 
         var region = Kit.Go("Region", null, new Vector3(10, 0, 0)).AddComponent<RegionView>()
             .Set("diceOffsets", new[] { new Vector3(1, 0, 0), new Vector3(0, 0, 1) });

@@ -375,9 +375,11 @@ public sealed class StrategyRuleTests : EngineTest
         map.AssignSlots(to);
         map.GetRegion(to).Building = Config<BuildingConfig>("fortress");
         var oldView = view.GetArmyView(removed.Id);
+        var oldMaterial = oldView.GetComponent<Renderer>().material;
         view.SyncWithModel();
         UnityHost.Frame();
         Assert.True(oldView == null);
+        Assert.True(oldMaterial == null);
         Assert.Null(view.GetArmyView(removed.Id));
         Assert.NotNull(view.GetArmyView(added.Id));
         Assert.Equal("fortress", view.GetView(to).GetComponentInChildren<BuildingView>().Config.id.ToString());

@@ -204,13 +204,17 @@ namespace UnityEngine
             if (obj is Component comp && !(obj is Transform))
             {
                 DestroyComponent(comp);
+                comp.destroyed = true;
                 comp.gameObject.components.Remove(comp);
                 return;
             }
             var go = obj as GameObject ?? ((Component)obj).gameObject;
-            foreach (var g in Hierarchy(go).Reverse().ToList())
-            {
+            var hierarchy = Hierarchy(go).Reverse().ToList();
+            foreach (var g in hierarchy)        // OnDestroy still finds the hierarchy's components, as in Unity
                 foreach (var c in g.components.ToList()) DestroyComponent(c);
+            foreach (var g in hierarchy)
+            {
+                foreach (var c in g.components) c.destroyed = true;
                 g.destroyed = true;
                 objects.Remove(g);
             }
@@ -227,7 +231,6 @@ namespace UnityEngine
                 if (mb.awoken) Call(mb, "OnDestroy");
                 behaviours.Remove(mb);
             }
-            c.destroyed = true;
         }
 
         // ── Frame loop ─────────────────────────────────────────────────────

@@ -23,6 +23,7 @@ public class EnemyPanelUI : MonoBehaviour
     private Color[]        baseColors;      // базовые цвета врагов
     private GameObject[]   outlines;        // контурные копии (подсветка выбора)
     private EnemyToken[]   enemyTokens;     // враги в порядке слотов
+    private Material       whiteMat;        // белый материал контуров
     public float panelSize = 1.6f;
 
     // ── Клик: радиус в пикселях вокруг фишки ─────────────────────────────────
@@ -52,7 +53,7 @@ public class EnemyPanelUI : MonoBehaviour
 
         Vector2[] pattern = dotPatterns[count - 1];
         int uiLayer = LayerMask.NameToLayer("UI3D");
-        Material whiteMat = new Material(Shader.Find("Standard"));
+        whiteMat = new Material(Shader.Find("Standard"));
         whiteMat.color = Color.white;
 
         for (int i = 0; i < count; i++)
@@ -106,6 +107,10 @@ public class EnemyPanelUI : MonoBehaviour
         if (slots != null)
             foreach (var s in slots)
                 if (s != null) Destroy(s);
+        if (slotRenderers != null)
+            foreach (var r in slotRenderers)
+                if (r != null) Destroy(r.material);
+        if (whiteMat != null) Destroy(whiteMat);
         slots = null; slotRenderers = null; baseColors = null; outlines = null; enemyTokens = null;
         gameObject.SetActive(false);
     }

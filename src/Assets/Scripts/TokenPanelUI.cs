@@ -20,6 +20,7 @@ public class TokenPanelUI : MonoBehaviour
     private Color[] baseColors;
     private GameObject[] outlines;
     private Token[] participantTokens;
+    private Material outlineMat;
     public int selectedIndex = 0;
     public float panelSize = 1.6f;
 
@@ -67,7 +68,7 @@ public class TokenPanelUI : MonoBehaviour
         int pips3dLayer = LayerMask.NameToLayer("UI3D");
 
         // Общий Standard-материал для контуров всех слотов
-        Material outlineMat = new Material(Shader.Find("Standard"));
+        outlineMat = new Material(Shader.Find("Standard"));
         outlineMat.color = Color.white;
 
         baseColors = new Color[count];
@@ -244,6 +245,9 @@ public class TokenPanelUI : MonoBehaviour
         if (slots == null) return;
         foreach (var go in slots)
             if (go != null) Destroy(go);
+        foreach (var r in slotRenderers)
+            if (r != null) Destroy(r.material);
+        Destroy(outlineMat);
         slots = null;
         slotRenderers = null;
         baseColors = null;

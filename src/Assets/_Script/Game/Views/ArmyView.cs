@@ -76,6 +76,13 @@ public sealed class ArmyView : MonoBehaviour
             r.material.color = color;
     }
 
+    // The renderers' own material copies go with the view.
+    private void OnDestroy()
+    {
+        foreach (var r in GetComponentsInChildren<Renderer>())
+            Destroy(r.material);
+    }
+
     private Color DarkenColor(Color c)
     {
         Color.RGBToHSV(c, out float h, out float s, out float v);

@@ -60,6 +60,15 @@ public sealed class DiceView : MonoBehaviour
                 r.material.color = color;
     }
 
+    // The renderers' own material copies go with the die.
+    private void OnDestroy()
+    {
+        if (renderers == null) return;
+        foreach (Renderer r in renderers)
+            if (r != null)
+                Destroy(r.material);
+    }
+
     private IEnumerator LifetimeRoutine()
     {
         yield return new WaitForSeconds(Mathf.Max(0f, despawnDelay));
