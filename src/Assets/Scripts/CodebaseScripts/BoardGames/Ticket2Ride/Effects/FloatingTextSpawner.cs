@@ -42,7 +42,7 @@ public sealed class FloatingTextSpawner : MonoBehaviour
         if (prefab == null) return null;
 
         // Convert screen point to canvas anchoredPosition
-        Camera cam = _canvas.renderMode == RenderMode.ScreenSpaceOverlay ? null : worldCamera;
+        Camera cam = _canvas.renderMode == RenderMode.ScreenSpaceOverlay ? null : _canvas.worldCamera;
         RectTransformUtility.ScreenPointToLocalPointInRectangle(
             _canvasRect, screenPos, cam, out Vector2 localPos);
 
