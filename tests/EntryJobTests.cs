@@ -51,11 +51,12 @@ public sealed class EntryJobTests : EngineTest
     [Fact]
     public void Player_TakesTheSceneAfterTheSeed_ABadNumberGetsTheUsageHint()
     {
+        var stdout = System.Console.Out;
         var output = new System.IO.StringWriter();
         System.Console.SetOut(output);
         System.Console.SetIn(new System.IO.StringReader("wait x; click 1 y; quit"));
         try { Assert.Equal(0, Program.Main(new[] { "--seed", "3", "Battle" })); }
-        finally { System.Console.SetOut(new System.IO.StreamWriter(System.Console.OpenStandardOutput()) { AutoFlush = true }); }
+        finally { System.Console.SetOut(stdout); }
 
         Assert.NotNull(Find<BattleController>());
         Assert.Equal(2, output.ToString().Split('\n').Count(l => l.StartsWith("? commands")));

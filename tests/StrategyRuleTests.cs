@@ -420,7 +420,7 @@ public sealed class StrategyRuleTests : EngineTest
             text.text.Split('\n'));
 
         log.Clear();
-        var defender = Army(map, 1, 0);
+        var defender = Army(map, 0, 1);
         log.LogCombatRound(new CombatRound
         {
             RegionId = 1, AttackerFactionId = 1, DefenderFactionId = 0, AttackerRetreats = true, AttackerRetreatedToRegionId = -1,
